@@ -245,7 +245,7 @@ namespace TelemetrySdk.Helpers
             //has client enabled telemetry
             if (!Telemetry.EnableTelemetry) return;
             log.LaunchDate = DateTime.UtcNow;
-            log.ActivityType = ActivityType.LaunchTimeStamp;
+            log.ActivityType = ActivityType.Exception;
             Telemetry.LogsBuffer.Add(log);
         }
 
