@@ -64,7 +64,7 @@ namespace FlightByAvailability
             // The PCC is read through this delegate each time telemetry asks for it, so it follows
             // the terminal control current at that moment.
             Func<string> getPccAction = () => { return UIHelper.Instance.CurrentTEControl.Connection.CommunicationFactory.GetCurrentPcc(); };
-            // Version of this plugin's own assembly file, reported to telemetry as ProcustVersion.
+            // Version of this plugin's own assembly file, reported to telemetry as DratarelVersion.
             var currentExecProcustVersion = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
             var devControllerVersion = AssemblyName.GetAssemblyName(currentExecProcustVersion).Version;
 
@@ -72,7 +72,7 @@ namespace FlightByAvailability
             {
                 ProductId = 10,
                 LogAction = telemetryErrorLog,
-                ProcustVersion = devControllerVersion.ToString()
+                DratarelVersion = devControllerVersion.ToString()
             });
             TelemetryHelper.Instance.SetCurrentPcc = getPccAction;
             TelemetryHelper.Instance.ClientId = GetClientId();
