@@ -52,6 +52,8 @@ namespace TelemetryApi
 
                 using (var response = context.Response)
                 {
+                    // One connection a request: a kept-alive one would outlive a stopped server.
+                    response.KeepAlive = false;
                     if (context.Request.HttpMethod != "POST")
                     {
                         response.StatusCode = 405;
