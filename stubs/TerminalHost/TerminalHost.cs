@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
+using Travelport.Smartpoint.Collections;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Helpers.UI;
 using Travelport.Smartpoint.Plugins.AirAvailability;
@@ -201,7 +202,7 @@ namespace Travelport.Smartpoint.Plugins.AirAvailability.ViewModels
 
     public class AvailabilityScreenViewModel : INotifyPropertyChanged
     {
-        public Travelport.Smartpoint.Collections.ObservableRangeCollection<SpanAirSegmentViewModel> AvailLines { get; set; }
+        public ObservableRangeCollection<SpanAirSegmentViewModel> AvailLines { get; set; }
 
         public ICommand MoreCommand { get; set; }
 
