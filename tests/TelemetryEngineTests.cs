@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using TelemetryApi;
 using TelemetrySdk.Core;
 using TelemetrySdk.Helpers;
@@ -69,6 +70,29 @@ namespace Tests
         public void CertificateValidation_AcceptsOnlyCertificatesWithoutErrors(SslPolicyErrors errors, bool expected)
         {
             Assert.Equal(expected, CertificateValidation.CertificateValidationCallback(null, null, null, errors));
+        }
+
+        /// <summary>
+        /// A self-signed certificate (CN=interceptor) that no store trusts.
+        /// </summary>
+        private const string SelfSignedCertificate =
+            "MIIBhTCCAS+gAwIBAgIUTF1kc5SzT2757FSiUJWgGWkQ1McwDQYJKoZIhvcNAQELBQAwFjEUMBIGA1UEAwwLaW50ZXJjZXB0" +
+            "b3IwIBcNMjYxMjEzMjMyNDQ0WhgPMjEyNjExMTkyMzI0NDRaMBYxFDASBgNVBAMMC2ludGVyY2VwdG9yMFwwDQYJKoZIhvcN" +
+            "AQEBBQADSwAwSAJBAMpGlOsqAOghogqpakOFRpuQNgtloeCwyMgJMnPpQBkaX26GT132CFw5P7RHwFKmcs+IdoyR8DrdIo7m" +
+            "K9an0dMCAwEAAaNTMFEwHQYDVR0OBBYEFH0jvYYKWvr4lLt0bjxF7rjUwAK2MB8GA1UdIwQYMBaAFH0jvYYKWvr4lLt0bjxF" +
+            "7rjUwAK2MA8GA1UdEwEB/wQFMAMBAf8wDQYJKoZIhvcNAQELBQADQQDKKD3OfJlePh+4VKjTj8lEXtPylyZxVp13P9Ach0bT" +
+            "9R7Eq1k24dQlrwExtpufz3uzsjaBMALlIZlCB1Yy3CQs";
+
+        [Fact]
+        public void CertificateValidation_RefusesSelfSignedCertificateWithUntrustedRoot()
+        {
+            var certificate = new X509Certificate2(Convert.FromBase64String(SelfSignedCertificate));
+            var chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.Build(certificate);
+            Assert.Contains(chain.ChainStatus, s => s.Status == X509ChainStatusFlags.UntrustedRoot);
+
+            Assert.False(CertificateValidation.CertificateValidationCallback(null, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         }
     }
 }

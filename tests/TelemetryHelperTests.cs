@@ -87,6 +87,7 @@ namespace Tests
 
                 Assert.Equal(ActivityType.Exception, logs[0].ActivityType);
                 Assert.Equal("boom", logs[0].ExceptionMessage);
+                Assert.Null(logs[0].LaunchDate);
                 Assert.Equal(8, logs[0].ProductRefId);
                 Assert.Equal(ActivityType.Exception, logs[1].ActivityType);
                 Assert.Equal("plain", logs[1].ExceptionMessage);

@@ -137,7 +137,7 @@ namespace FlightByAvailability
                 var teControl = UIHelper.Instance.CurrentTEControl;
                 // The availability screen is a block in the terminal's rich text document. If the
                 // search drew none, there is nothing to filter.
-                var availabilityView = ((RichTextBox)teControl.TerminalRTB).Document.Blocks.FirstOrDefault(b => b is AvailabilityScreenView);
+                var availabilityView = ((RichTextBox)teControl.TerminalRTB).Document.Blocks.LastOrDefault(b => b is AvailabilityScreenView);
 
                 if (availabilityView is null)
                     return;
@@ -175,6 +175,8 @@ namespace FlightByAvailability
                 // The screen now shows only matching connections. It is empty if none matched
                 // after paging.
                 vm.AvailLines = new ObservableRangeCollection<SpanAirSegmentViewModel>(filterResults);
+                // More appends to the lines shown, so later pages start after the filtered lines.
+                lastSegmentCount = vm.AvailLines.Count;
 
                 // The original command is kept so the wrapper can still fetch the next page from
                 // the host.
@@ -215,6 +217,7 @@ namespace FlightByAvailability
                         // than a blank list.
                         vm.AvailLines = new ObservableRangeCollection<SpanAirSegmentViewModel>(lastFilterResults);
                     }
+                    lastSegmentCount = vm.AvailLines.Count;
                 });
 
                 // The command was replaced, so the bound view must be told to rebind More.
@@ -429,7 +432,7 @@ namespace FlightByAvailability
         /// </summary>
         private static bool ValidateCommand(string terminalEntry)
         {
-            var pattern = @"^A\d{1,2}[A-Z]{9}\/(?:[A-Z0-9]{1,2}\d{1,5}\/)+[A-Z0-9]{1,2}\d{1,5}$|^A\d{1,2}[A-Z]{9}\/[A-Z]{1,2}\d{1,5}$";
+            var pattern = @"^A\d{1,2}[A-Z]{9}\/(?:[A-Z0-9]{1,2}\d{1,5}\/)+[A-Z0-9]{1,2}\d{1,5}$|^A\d{1,2}[A-Z]{9}\/[A-Z0-9]{1,2}\d{1,5}$";
             return Regex.IsMatch(terminalEntry, pattern, RegexOptions.IgnoreCase);
         }
     }

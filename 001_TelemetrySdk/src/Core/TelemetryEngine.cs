@@ -43,6 +43,11 @@ namespace TelemetrySdk.Core
         private readonly HttpClient _client;
 
         /// <summary>
+        /// Set by SaveAllAndClose, so a tick that is still sending does not restart the timer
+        /// </summary>
+        private volatile bool _closing;
+
+        /// <summary>
         /// Will be true, while business logic is trying to send telemetry to the telemetry server
         /// </summary>
         public bool IsBusy { get; internal set; }
@@ -110,7 +115,7 @@ namespace TelemetrySdk.Core
                 SaveInterval = saveInterval;
                 _timer.Elapsed += SendTelemetryDataTimerElapsed;
                 // The timer starts before the HttpClient is built; if the client setup throws, the
-                // timer already exists.
+                // catch disposes it.
                 _timer.Enabled = true;
 
                 _client = new HttpClient(GetWebRequestHandler())
@@ -129,6 +134,7 @@ namespace TelemetrySdk.Core
             }
             catch (Exception ex)
             {
+                _timer?.Dispose();
                 logAction?.Invoke(ex);
                 throw;
             }
@@ -159,7 +165,8 @@ namespace TelemetrySdk.Core
 
             SendTelemetry();
 
-            _timer.Enabled = true;
+            if (!_closing)
+                _timer.Enabled = true;
             IsBusy = false;
         }
 
@@ -213,9 +220,7 @@ namespace TelemetrySdk.Core
         /// </summary>
         public void SaveAllAndClose()
         {
-            // Returns without stopping or closing the timer when the buffer is empty.
-            if (!LogsBuffer.Any()) return;
-
+            _closing = true;
             _timer.Stop();
 
             // Waits up to about 21 polls of 250 ms, roughly 5 seconds, for a send in progress.

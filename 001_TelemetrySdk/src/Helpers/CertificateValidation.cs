@@ -38,10 +38,10 @@ namespace TelemetrySdk.Helpers
                         if (certificate.Subject == certificate.Issuer &&
                             t.Status == X509ChainStatusFlags.UntrustedRoot)
                         {
-                            // Self-signed certificates with an untrusted root are valid. 
+                            // Self-signed certificates with an untrusted root are refused.
                             Msglog += Environment.NewLine +
-                                      "Self-signed certificates with an untrusted root are valid";
-                            continue;
+                                      "Self-signed certificates with an untrusted root are not trusted";
+                            return false;
                         }
 
                         if (t.Status != X509ChainStatusFlags.NoError)
@@ -53,7 +53,7 @@ namespace TelemetrySdk.Helpers
                 }
 
                 Msglog += Environment.NewLine +
-                          "Untrusted root errors for self-signed certificates, these certificates are however valid";
+                          "No errors in the certificate chain";
                 return true;
             }
 

@@ -244,7 +244,6 @@ namespace TelemetrySdk.Helpers
         {
             //has client enabled telemetry
             if (!Telemetry.EnableTelemetry) return;
-            log.LaunchDate = DateTime.UtcNow;
             log.ActivityType = ActivityType.Exception;
             Telemetry.LogsBuffer.Add(log);
         }
