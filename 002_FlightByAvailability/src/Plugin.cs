@@ -65,14 +65,14 @@ namespace FlightByAvailability
             // the terminal control current at that moment.
             Func<string> getPccAction = () => { return UIHelper.Instance.CurrentTEControl.Connection.CommunicationFactory.GetCurrentPcc(); };
             // Version of this plugin's own assembly file, reported to telemetry as DratarelVersion.
-            var currentExecProcustVersion = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-            var devControllerVersion = AssemblyName.GetAssemblyName(currentExecProcustVersion).Version;
+            var assemblyPath = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
+            var pluginVersion = AssemblyName.GetAssemblyName(assemblyPath).Version;
 
             TelemetryHelper.Instance.RegisterProduct(TeleHelper.telemetryClientId, new TelemetrySdk.Models.ClientMetadata()
             {
                 ProductId = 10,
                 LogAction = telemetryErrorLog,
-                DratarelVersion = devControllerVersion.ToString()
+                DratarelVersion = pluginVersion.ToString()
             });
             TelemetryHelper.Instance.SetCurrentPcc = getPccAction;
             TelemetryHelper.Instance.ClientId = GetClientId();
@@ -150,24 +150,24 @@ namespace FlightByAvailability
 
                 var lastSegmentCount = 0;
 
-                var goups = GetAirAvailabilityGroups(vm.AvailLines);
-                var filterResults = TryFindFlights(goups, terminalEntryData.TimeTableInformations);
+                var groups = GetAirAvailabilityGroups(vm.AvailLines);
+                var filterResults = TryFindFlights(groups, terminalEntryData.TimeTableInformations);
                 lastSegmentCount = vm.AvailLines.Count;
                 var lastFilterResults = filterResults;
 
                 var count = 0;
-                var flag = true;
+                var moreLinkVisible = true;
 
                 // At most 5 extra pages. Paging stops early when the host hides the More link or a
                 // page yields a match.
-                while (flag && count != 5 && filterResults.Count == 0)
+                while (moreLinkVisible && count != 5 && filterResults.Count == 0)
                 {
                     vm.MoreCommand.Execute(null);
-                    flag = vm.VisibleMoreLink;
+                    moreLinkVisible = vm.VisibleMoreLink;
 
                     count++;
-                    goups = GetAirAvailabilityGroups(vm.AvailLines);
-                    filterResults = TryFindFlights(goups, terminalEntryData.TimeTableInformations);
+                    groups = GetAirAvailabilityGroups(vm.AvailLines);
+                    filterResults = TryFindFlights(groups, terminalEntryData.TimeTableInformations);
                     lastSegmentCount = vm.AvailLines.Count;
                     lastFilterResults = filterResults;
                 }
@@ -196,8 +196,8 @@ namespace FlightByAvailability
                     var dataForCheck = allDataForView.Skip(Math.Max(0, allDataForView.Count - newSegmentCount));
                     var availLines = new ObservableRangeCollection<SpanAirSegmentViewModel>(dataForCheck);
 
-                    goups = GetAirAvailabilityGroups(availLines);
-                    filterResults = TryFindFlights(goups, terminalEntryData.TimeTableInformations);
+                    groups = GetAirAvailabilityGroups(availLines);
+                    filterResults = TryFindFlights(groups, terminalEntryData.TimeTableInformations);
 
                     // Only a non-empty result replaces lastFilterResults, so an empty page can
                     // restore the previous matches.
@@ -228,17 +228,17 @@ namespace FlightByAvailability
         /// <summary>
         /// Search of flight(s)
         /// </summary>
-        /// <param name="goups"> Avail groups of items</param>
+        /// <param name="groups"> Avail groups of items</param>
         /// <param name="timeTableInformations">number of flights</param>
         /// <returns></returns>
-        private List<SpanAirSegmentViewModel> TryFindFlights(List<List<SpanAirSegmentViewModel>> goups, List<TimeTable> timeTableInformations)
+        private List<SpanAirSegmentViewModel> TryFindFlights(List<List<SpanAirSegmentViewModel>> groups, List<TimeTable> timeTableInformations)
         {
             // A group matches when its flight keys include every requested key. Extra segments in
             // the group are allowed.
             var resultList = new List<SpanAirSegmentViewModel>();
             var flightNumbers = GetFlightNumbersList(timeTableInformations);
 
-            foreach (var group in goups)
+            foreach (var group in groups)
             {
                 var groupFlightNumbersList = GetFlightNumbersList(group);
 
@@ -296,10 +296,9 @@ namespace FlightByAvailability
         /// </summary>
         private List<List<SpanAirSegmentViewModel>> GetAirAvailabilityGroups(ObservableRangeCollection<SpanAirSegmentViewModel> availLines)
         {
-            var allLines = availLines;
             var groups = new List<List<SpanAirSegmentViewModel>>();
             var tempAvailLine = new List<SpanAirSegmentViewModel>();
-            foreach (var line in allLines)
+            foreach (var line in availLines)
             {
                 if (line.ConnectingFromLine == null)
                 {
@@ -310,7 +309,7 @@ namespace FlightByAvailability
                     }
                 }
                 tempAvailLine.Add(line);
-                if (allLines.IndexOf(line) == allLines.Count - 1)
+                if (availLines.IndexOf(line) == availLines.Count - 1)
                 {
                     groups.Add(tempAvailLine);
                 }
@@ -326,13 +325,12 @@ namespace FlightByAvailability
         private string CreateSearchCommand(TerminalEntryData terminalEntryData)
         {
             var travelDate = terminalEntryData.TrvelDate;
-            var orgin = terminalEntryData.Origin;
+            var origin = terminalEntryData.Origin;
             var destination = terminalEntryData.Destination;
             var timeTableInformations = terminalEntryData.TimeTableInformations;
 
             var endPart = string.Empty;
-            var bitingTime = terminalEntryData.TimeTableInformations[0].Boarding_Time;
-            var flag = false;
+            var lastFlightReachesDestination = false;
 
             // One flight: ".D/carrier" when it lands at the destination. Otherwise it is one
             // connection via its arrival point.
@@ -358,7 +356,7 @@ namespace FlightByAvailability
                         if (destination == lastArrival)
                         {
                             endPart = endPart + ".C1/" + timeTableInformations[0].Carrier + "." + timeTableInformations[0].Arrival;
-                            flag = true;
+                            lastFlightReachesDestination = true;
                         }
                         else
                         {
@@ -369,7 +367,7 @@ namespace FlightByAvailability
                     {
                         if (i == timeTableInformations.Count - 1)
                         {
-                            if (flag == true)
+                            if (lastFlightReachesDestination)
                             {
                                 endPart = endPart + "/" + timeTableInformations[i].Carrier;
                             }
@@ -394,7 +392,7 @@ namespace FlightByAvailability
                         if (destination == lastArrival)
                         {
                             endPart = endPart + ".C2/" + timeTableInformations[0].Carrier + "." + timeTableInformations[0].Arrival;
-                            flag = true;
+                            lastFlightReachesDestination = true;
                         }
                         else
                         {
@@ -405,7 +403,7 @@ namespace FlightByAvailability
                     {
                         if (i == timeTableInformations.Count - 1)
                         {
-                            if (flag == true)
+                            if (lastFlightReachesDestination)
                             {
                                 endPart = endPart + "/" + timeTableInformations[i].Carrier;
                             }
@@ -422,8 +420,7 @@ namespace FlightByAvailability
                 }
             }
 
-            var searchCommand = $"A{travelDate}{orgin}{destination}{endPart}";
-            return searchCommand;
+            return $"A{travelDate}{origin}{destination}{endPart}";
         }
 
         /// <summary>
