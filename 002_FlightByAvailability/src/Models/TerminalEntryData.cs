@@ -19,8 +19,8 @@ namespace FlightByAvailability.Models
         /// Derived from the entry until set. The lookup loop may set it to the next day, and that
         /// value then holds for later flights and the search command.
         /// </summary>
-        public string TrvelDate { get =>  string.IsNullOrEmpty(_trvelDate) ? GetData(TerminalEntry) : _trvelDate; set => _trvelDate = value; }
-        public string Origin { get => GetOrgin(TerminalEntry); }
+        public string TrvelDate { get =>  string.IsNullOrEmpty(_trvelDate) ? GetTravelDate(TerminalEntry) : _trvelDate; set => _trvelDate = value; }
+        public string Origin { get => GetOrigin(TerminalEntry); }
         public string Destination { get => GetDestination(TerminalEntry); }
         /// <summary>
         /// Everything after the first "/", e.g. ["UA9424", "UA8832", "UA917"].
@@ -36,10 +36,10 @@ namespace FlightByAvailability.Models
             GetTimeTableInformations();
         }
 
-        private string GetData(string terminalEntry)
+        private string GetTravelDate(string terminalEntry)
         {
             var result = ""; var availabilityPart = terminalEntry.Split('/')[0];
-            var availabilityDatePlusRoute = "";
+            var availabilityDate = "";
 
             if (availabilityPart.StartsWith("A"))
             {
@@ -47,13 +47,13 @@ namespace FlightByAvailability.Models
                 // The last 6 characters before the first "/" are origin plus destination, and the
                 // rest is the date. "A1AUGWAWPHX" gives route "WAWPHX" and date "1AUG".
                 var routeData = availabilityPart.Substring(availabilityPart.Length - 6);
-                availabilityDatePlusRoute = availabilityPart.Replace(routeData, "");
+                availabilityDate = availabilityPart.Replace(routeData, "");
 
                 try
                 {
                     // A one or two digit day is normalised to upper-case ddMMM, so "1AUG" becomes
                     // "01AUG". On failure it warns, then rethrows.
-                    result = DateTime.ParseExact(availabilityDatePlusRoute, new[] { "dMMM", "ddMMM" }, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.None).ToString("ddMMM", CultureInfo.GetCultureInfo("en-US")).ToUpper();
+                    result = DateTime.ParseExact(availabilityDate, new[] { "dMMM", "ddMMM" }, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.None).ToString("ddMMM", CultureInfo.GetCultureInfo("en-US")).ToUpper();
                 }
                 catch (Exception)
                 {
@@ -67,7 +67,7 @@ namespace FlightByAvailability.Models
             return result;
         }
 
-        private string GetOrgin(string terminalEntry)
+        private string GetOrigin(string terminalEntry)
         {
             var availabilityPart = terminalEntry.Split('/')[0];
             var routeData = "";
@@ -102,9 +102,8 @@ namespace FlightByAvailability.Models
             
             foreach (var item in FlightNumbers)
             {
-                var availResult = UIHelper.Instance.CurrentTEControl.Connection.SendEntry($"TT{item}/{TrvelDate}");
-                var result = availResult.Any(m => m.Contains("INVALID FLIGHT/DATE"));
-                if (result)
+                var timeTableReply = UIHelper.Instance.CurrentTEControl.Connection.SendEntry($"TT{item}/{TrvelDate}");
+                if (timeTableReply.Any(m => m.Contains("INVALID FLIGHT/DATE")))
                 {
                     try
                     {
@@ -114,8 +113,8 @@ namespace FlightByAvailability.Models
                         var nextDate = DateTime.ParseExact(TrvelDate, format, CultureInfo.InvariantCulture).AddDays(1).ToString(format, culture).ToUpper();
 
                         TrvelDate = nextDate;
-                        availResult = UIHelper.Instance.CurrentTEControl.Connection.SendEntry($"TT{item}/{TrvelDate}");
-                        if (availResult.Any(m => m.Contains("INVALID FLIGHT/DATE")))
+                        timeTableReply = UIHelper.Instance.CurrentTEControl.Connection.SendEntry($"TT{item}/{TrvelDate}");
+                        if (timeTableReply.Any(m => m.Contains("INVALID FLIGHT/DATE")))
                         {
                             UIHelper.Instance.ShowMessageBox("No more results to show",
                                                          System.Windows.MessageBoxButton.OK,
@@ -135,30 +134,30 @@ namespace FlightByAvailability.Models
                 var counter = 0;
                 var finalTtFormatText = string.Empty;
                 var boarding = string.Empty;
-                var boarding_Time = string.Empty;
+                var boardingTime = string.Empty;
                 var arrival = string.Empty;
-                var arrival_Time = string.Empty;
+                var arrivalTime = string.Empty;
                 var flightNumber = string.Empty;
 
-                foreach (var line in availResult)
+                foreach (var line in timeTableReply)
                 {
                     // Scans forward from the BRD TIME line to the first "----" line and takes the
                     // line just above it as the timetable row.
                     if (line.Contains("BRD TIME"))
                     {
-                        var flagbit = true;
+                        var searching = true;
                         var beginIndex = 0;
-                        while (flagbit)
+                        while (searching)
                         {
-                            var command = availResult[counter];
-                            if (command.Contains("----"))
+                            var scannedLine = timeTableReply[counter];
+                            if (scannedLine.Contains("----"))
                             {
                                 beginIndex = counter - 1;
-                                flagbit = false;
+                                searching = false;
                             }
                             counter++;
                         }
-                        finalTtFormatText = availResult[beginIndex];
+                        finalTtFormatText = timeTableReply[beginIndex];
                     }
                     counter++;
                 }
@@ -167,9 +166,9 @@ namespace FlightByAvailability.Models
                     // Fixed columns: 0–3 boarding, 5–8 boarding time, 20–22 arrival, 24–27 arrival
                     // time. A row shorter than 28 characters throws.
                     boarding = finalTtFormatText.Substring(0, 4).Trim();
-                    boarding_Time = finalTtFormatText.Substring(5, 4).Trim();
+                    boardingTime = finalTtFormatText.Substring(5, 4).Trim();
                     arrival = finalTtFormatText.Substring(20, 3).Trim();
-                    arrival_Time = finalTtFormatText.Substring(24, 4).Trim();
+                    arrivalTime = finalTtFormatText.Substring(24, 4).Trim();
                     flightNumber = item.Substring(2).Trim();
                 }
                 // Added even when no row was found, with every field empty except Carrier.
@@ -177,9 +176,9 @@ namespace FlightByAvailability.Models
                 {
                     Carrier = carrier,
                     Boarding = boarding,
-                    Boarding_Time = boarding_Time,
+                    Boarding_Time = boardingTime,
                     Arrival = arrival,
-                    Arrival_Time = arrival_Time,
+                    Arrival_Time = arrivalTime,
                     FlightNumber = flightNumber
                 });
             }
