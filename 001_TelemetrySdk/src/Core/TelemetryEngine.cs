@@ -6,7 +6,6 @@ using System.Configuration;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Security;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -142,13 +141,12 @@ namespace TelemetrySdk.Core
 
         private WebRequestHandler GetWebRequestHandler()
         {
-            var webRequestHandler = new WebRequestHandler
+            return new WebRequestHandler
             {
                 UseDefaultCredentials = true,
                 AllowPipelining = true,
-                ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CertificateValidation.CertificateValidationCallback)
+                ServerCertificateValidationCallback = CertificateValidation.CertificateValidationCallback
             };
-            return webRequestHandler;
         }
 
         /// <summary>
@@ -183,7 +181,7 @@ namespace TelemetrySdk.Core
                         logsBatch.Add(log);
 
                     // Blocks until each post finishes, so batches go out in order, one at a time.
-                    var result = StoreLogAsync(logsBatch).Result;
+                    StoreLogAsync(logsBatch).Wait();
                 }
             }
             catch (Exception ex)

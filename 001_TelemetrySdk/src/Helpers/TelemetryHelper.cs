@@ -91,15 +91,13 @@ namespace TelemetrySdk.Helpers
 
         private void InitializeTelemetry()
         {
-            var telemetry = new TelemetryEngine(10, 30, (ex) =>
+            Telemetry = new TelemetryEngine(10, 30, (ex) =>
             {
                 foreach (var client in ClientsDictionary)
                 {
                     client.Value.LogAction?.Invoke(ex);
                 }
             });
-
-            this.Telemetry = telemetry;
         }
 
         /// <summary>
