@@ -32,23 +32,21 @@ namespace TelemetrySdk.Helpers
                     return false;
                 }
 
+                foreach (var status in chain.ChainStatus)
                 {
-                    foreach (var t in chain.ChainStatus)
+                    if (certificate.Subject == certificate.Issuer &&
+                        status.Status == X509ChainStatusFlags.UntrustedRoot)
                     {
-                        if (certificate.Subject == certificate.Issuer &&
-                            t.Status == X509ChainStatusFlags.UntrustedRoot)
-                        {
-                            // Self-signed certificates with an untrusted root are refused.
-                            Msglog += Environment.NewLine +
-                                      "Self-signed certificates with an untrusted root are not trusted";
-                            return false;
-                        }
+                        // Self-signed certificates with an untrusted root are refused.
+                        Msglog += Environment.NewLine +
+                                  "Self-signed certificates with an untrusted root are not trusted";
+                        return false;
+                    }
 
-                        if (t.Status != X509ChainStatusFlags.NoError)
-                        {
-                            Msglog += Environment.NewLine + "Errors in the certificate chain";
-                            return false;
-                        }
+                    if (status.Status != X509ChainStatusFlags.NoError)
+                    {
+                        Msglog += Environment.NewLine + "Errors in the certificate chain";
+                        return false;
                     }
                 }
 
